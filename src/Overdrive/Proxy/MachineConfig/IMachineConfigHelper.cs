@@ -1,0 +1,10 @@
+namespace Overdrive.Proxy.MachineConfig
+{
+    public interface IMachineConfigHelper
+    {
+        /// <summary>
+        /// Returns an identifier for the current machine as a string.
+        /// </summary>
+        string GetMachineID();
+    }
+}
