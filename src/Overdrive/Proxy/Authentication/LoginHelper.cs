@@ -29,6 +29,7 @@ namespace Overdrive.Proxy.Authentication
             // Both the helper's in-memory cache and the saved copy in config are cleared, so a
             // later run does not reload the old tokens.
             adapter.GetConfig().TokenCache = ""; //clear in config
+            adapter.SaveConfig(adapter.GetConfig());
         }
 
         /// <summary>

@@ -69,6 +69,24 @@ namespace Overdrive.Proxy.DataSync
         }
 
 
+        public void UpdateVerbResult(string dataSetId, string verbId, string state)
+        {
+            var appService = AppAdapter.GetService<Sage.Data.Exchange.Model.IDataSyncAppService>();
+            // Getting the dataset
+            Sage.Data.Exchange.Model.IDataset dataset = appService.GetDatasets().Single(ds => ds.Identifier == dataSetId);
+            using (var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + dataset.DataSyncDbPath))
+            using (var command = new System.Data.SQLite.SQLiteCommand("UPDATE Verbs SET State = ? WHERE Id = ?", connection))
+            {
+                command.Parameters.Add(CreateParameter(state));
+                command.Parameters.Add(CreateParameter(verbId));
+                connection.Open();
+                if (command.ExecuteNonQuery() == 0)
+                {
+                    throw new InvalidOperationException("No verb '" + verbId + "' in dataset '" + dataSetId + "'");
+                }
+            }
+        }
+
         public void Reset(string dataSetId)
         {
             var appService = AppAdapter.GetService<Sage.Data.Exchange.Model.IDataSyncAppService>();
