@@ -40,9 +40,12 @@ namespace Tests.BrireDex
 
         private static ProgramRun Run(params string[] args) => ProgramRun.Main(Program, args);
 
+        private ProgramRun Send(string config) =>
+            Run("send-invoice", config, Path.Combine(folder, "invoice.json"), Path.Combine(folder, "invoice.pdf"));
+
         private string SendInvoice(string config)
         {
-            var run = Run("send-invoice", config, Path.Combine(folder, "invoice.json"), Path.Combine(folder, "invoice.pdf"));
+            var run = Send(config);
             Assert.Equal(1, run.ExitCode);
             return Regex.Match(run.Out, "^-eDocsInvoiceID=\"([0-9a-f-]{36})\"").Groups[1].Value;
         }
@@ -61,7 +64,7 @@ namespace Tests.BrireDex
         {
             string config = Config();
             Run("create-settings", config);
-            var run = Run("send-invoice", config, Path.Combine(folder, "invoice.json"), Path.Combine(folder, "invoice.pdf"));
+            var run = Send(config);
             Assert.Equal(1, run.ExitCode);
             Assert.Matches("^-eDocsInvoiceID=\"[0-9a-f-]{36}\"\r?\n$", run.Out);
         }
@@ -118,7 +121,7 @@ namespace Tests.BrireDex
         {
             string config = Config(chorusUser: "");
             Run("create-settings", config);
-            var send = Run("send-invoice", config, Path.Combine(folder, "invoice.json"), Path.Combine(folder, "invoice.pdf"));
+            var send = Send(config);
             Assert.Equal(1, send.ExitCode);
             Assert.Contains("-InvoiceChorusMessage=\"Chorus Pro delivery rejected: missing x-username\"", send.Out);
             string id = Regex.Match(send.Out, "-eDocsInvoiceID=\"([^\"]+)\"").Groups[1].Value;
@@ -130,7 +133,7 @@ namespace Tests.BrireDex
         [Fact]
         public void SendInvoiceBeforeCreateSettingsFails()
         {
-            var run = Run("send-invoice", Config(), Path.Combine(folder, "invoice.json"), Path.Combine(folder, "invoice.pdf"));
+            var run = Send(Config());
             Assert.Equal(-1, run.ExitCode);
             Assert.Equal("-InvoiceChorusMessage=\"The company has no settings.\"", run.Out.Trim());
         }
