@@ -106,15 +106,17 @@ namespace Tests.Evvitor
         }
 
         [Fact]
-        public void Job3_SendMessageToAppRaisesOnResponseMessageOfRegisteredApplicationsOnly()
+        public void Job3_SendMessageToAppReachesOnResponseMessageAndMessageListenerOfRegisteredApplicationsOnly()
         {
             var received = new List<string>();
             EventHandler<MessageEventArgs> handler = (sender, e) => received.AddRange(e.Message.Select(m => m.Data));
             Proxy.OnResponseMessage += handler;
+            Proxy.MessageListener.Message += handler;
             Proxy.SendMessageToApp(Second, new MessageRequest(MessageRequestEnum.ShowText, "hello"));
             Proxy.SendMessageToApp("EvvitorTestsNobody", new MessageRequest(MessageRequestEnum.ShowText, "lost"));
             Proxy.OnResponseMessage -= handler;
-            Assert.Equal(new[] { "hello" }, received);
+            Proxy.MessageListener.Message -= handler;
+            Assert.Equal(new[] { "hello", "hello" }, received);
             Assert.True(server.WaitFor("No application EvvitorTestsNobody is registered"));
         }
 

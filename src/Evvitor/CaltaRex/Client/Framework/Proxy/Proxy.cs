@@ -63,7 +63,7 @@ namespace Evvitor.CaltaRex.Client.Framework.Proxy
         private static Credential currentCredential = Credential.Empty;
         private static Mutex m;
 
-        public static readonly MessageListener MessageListener;        
+        public static readonly MessageListener MessageListener = messagelistener;        
         public static Credential CurrentCredential
         {
             get { return Proxy.currentCredential; }
@@ -79,12 +79,12 @@ namespace Evvitor.CaltaRex.Client.Framework.Proxy
 
             BinaryClientFormatterSinkProvider cp = new BinaryClientFormatterSinkProvider();
             BinaryServerFormatterSinkProvider sp = new BinaryServerFormatterSinkProvider();
-            sp.TypeFilterLevel = TypeFilterLevel.Full;
+            sp.TypeFilterLevel = TypeFilterLevel.Low;
 
             channelname = Guid.NewGuid().ToString();
 
             System.Collections.Hashtable ht = new System.Collections.Hashtable();
-            ht["typeFilterLevel"] = TypeFilterLevel.Full;
+            ht["typeFilterLevel"] = TypeFilterLevel.Low;
             ht["port"] = 0;
             ht["portName"] = channelname;
             ht["name"] = "BussinessFacadeProxy";
@@ -357,15 +357,16 @@ namespace Evvitor.CaltaRex.Client.Framework.Proxy
         public static string GetPici(string sn )
         {
             string result = string.Empty;
+            ServicePiCi.PiciManagerClient picikServer = null;
             try
             {
-                ServicePiCi.PiciManagerClient picikServer = new ServicePiCi.PiciManagerClient();
+                picikServer = new ServicePiCi.PiciManagerClient();
                 result = picikServer.GetPici(sn);
                 picikServer.Close();
             }
             catch (Exception)
             {
-
+                picikServer?.Abort();
             }
 
             return result;
