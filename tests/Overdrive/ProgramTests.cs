@@ -94,7 +94,7 @@ namespace Tests.Overdrive
             LinkedShop();
             Assert.Equal(1, Exit("Backup", "--save", "shop"));
             string target = Path.Combine(folder, "restore");
-            Assert.Equal(0, Exit("Backup", "--restore", target));
+            Assert.Equal(1, Exit("Backup", "--restore", target));
             string restored = Directory.GetDirectories(target).Single();
             Assert.EndsWith("shop", restored);
             Assert.True(DateTime.FromBinary(long.Parse(Path.GetFileName(restored).Replace("shop", ""))) > DateTime.UtcNow.AddMinutes(-1));
@@ -133,11 +133,13 @@ namespace Tests.Overdrive
             Assert.Equal(0, Exit("Authentication", "--clear"));
             Assert.Equal(-1, Exit("Dataset", "--link", "shop"));
             Assert.Equal(-1, Exit("Backup", "--save", "shop"));
+            Assert.Equal(-1, Exit("Backup", "--restore", Path.Combine(folder, "restore")));
 
             string result = Path.Combine(folder, "result");
             var pull = Run("DataSync", "--verbs", "shop", result);
             Assert.Equal(new[] { "Error" }, Directory.GetFiles(result).Select(Path.GetFileName));
             Assert.Contains("Not signed in", pull.Error);
+            Assert.Equal(5, pull.ExitCode);
         }
 
         [Fact]
@@ -148,6 +150,7 @@ namespace Tests.Overdrive
             Exit("DataSync", "--verbs", "shop", Path.Combine(folder, "result"));
             var run = Run("DataSync", "--verbresult", "shop", "v9", "Complete");
             Assert.Contains("Failed to update verb 'v9'", run.Error);
+            Assert.Equal(7, run.ExitCode);
             Assert.Equal(new[] { "v1:New" }, Verbs());
         }
 

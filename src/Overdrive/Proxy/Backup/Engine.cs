@@ -70,26 +70,34 @@ namespace Overdrive.Proxy.Backup
         /// </summary>
         public int Restore(string target) { 
 
-            Directory.CreateDirectory(target);
-            int res = (int)ErrorCode.Success;
-            DataSourceManagement.Engine ds = (new DataSourceManagement.EngineFactory().CreateEngine()) as DataSourceManagement.Engine;
-            foreach (var cds in ds.datasource.CloudDataSets())
+            try
             {
-                // Add the cloud data set to the local list of data sets "just in case"
-                ds.datasource.Create(new Sage.Data.Exchange.FrAdapter.DataSource() { Identifier = cds.Metadata.GlobalIdentifier, Name = cds.Name });
-                string id = cds.Metadata.GlobalIdentifier;
-                ds.Link(id);
-                // The call resolves to the private overload because two string arguments are
-                // passed.
-                int err = Restore(id, target);
-                if (err < 0)
+                Directory.CreateDirectory(target);
+                int res = (int)ErrorCode.Success;
+                DataSourceManagement.Engine ds = (new DataSourceManagement.EngineFactory().CreateEngine()) as DataSourceManagement.Engine;
+                foreach (var cds in ds.datasource.CloudDataSets())
                 {
-                    // Failures are summed. Two failed datasets give -2, and any success leaves the
-                    // result unchanged.
-                    res += err;
+                    // Add the cloud data set to the local list of data sets "just in case"
+                    ds.datasource.Create(new Sage.Data.Exchange.FrAdapter.DataSource() { Identifier = cds.Metadata.GlobalIdentifier, Name = cds.Name });
+                    string id = cds.Metadata.GlobalIdentifier;
+                    ds.Link(id);
+                    // The call resolves to the private overload because two string arguments are
+                    // passed.
+                    int err = Restore(id, target);
+                    if (err < 0)
+                    {
+                        // Failures are summed. Two failed datasets give -2, and any success leaves the
+                        // result unchanged; with no failure the result is 1, as for the other commands.
+                        res += err;
+                    }
                 }
+                return res < 0 ? res : 1;
             }
-            return res;
+            catch (Exception e)
+            {
+                TraceError(String.Format("Failed to restore data into '{0}': {1}", target, e.Message), "No data set");
+                return -1;
+            }
         }
 
     }

@@ -5,8 +5,8 @@ using System.IO;
 namespace Overdrive.Proxy.DataSync
 {
     /// <summary>
-    /// Dispatches the DataSync verbs. Run returns 0 even when the helper fails, because the
-    /// per-command error codes are discarded.
+    /// Dispatches the DataSync verbs. Run returns the verb's error code: 0 on success, else the
+    /// ErrorCode of the command that failed.
     /// </summary>
     class Engine : BaseEngine
     {
@@ -19,30 +19,31 @@ namespace Overdrive.Proxy.DataSync
             // Lower-casing the verb makes matching case-insensitive. It throws if no arguments are
             // given.
             args[0]= args[0].ToLower();
+            int result;
             switch (args[0])
             {
                 case "-d":
                 case "--data":
-                    PushData(args[1]);
+                    result = PushData(args[1]);
                     break;
                 case "--verbs":
                     // The second argument is the result folder that PullVerbs deletes and
                     // recreates.
-                    PullVerbs(args[1],args[2]);
+                    result = PullVerbs(args[1],args[2]);
                     break;
                 case "--verbresult":
-                    UpdateVerbResult(args[1], args[2], args[3]);
+                    result = UpdateVerbResult(args[1], args[2], args[3]);
                     break;
                 case "--reset":
-                    Reset(args[1]);
+                    result = Reset(args[1]);
                     break;
                 case "--hard_reset":
-                    HardReset(args[1]);
+                    result = HardReset(args[1]);
                     break;
                 default:
                     throw new ArgumentException("Unknown command: " + args[0]);
             }
-            return 0;
+            return result;
         }
 
         private int UpdateVerbResult(string dataSet, string verbId, string state)
