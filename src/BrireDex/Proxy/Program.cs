@@ -94,9 +94,9 @@ namespace BrireDex.Proxy
             catch (Exception ex)
             {
                 // Failures are reported on standard output in the same "-InvoiceChorusMessage"
-                // form as service errors, and the exit code is -1. The message is not escaped, so
-                // a double quote inside it ends the value early.
-                Console.WriteLine("-InvoiceChorusMessage=\"" + ex.Message + "\"");
+                // form as service errors, and the exit code is -1. Double quotes in the message are
+                // backslash-escaped, as in service errors, so the value stays whole.
+                Console.WriteLine("-InvoiceChorusMessage=\"" + ex.Message.Replace("\"", "\\\"") + "\"");
                 return -1;
             }
         }
@@ -399,9 +399,9 @@ namespace BrireDex.Proxy
                 string jsonInvoices = "{\"invoiceList\":" + JsonConvert.SerializeObject(listInvoiceStatus) + "}";
 
                 FileStream fs = File.Create(resultFilePath);
-                // ASCIIEncoding replaces every non-ASCII character with '?', so accented text in
-                // error messages is lost in the file. The stream is not closed if Write throws.
-                byte[] encodedText = new ASCIIEncoding().GetBytes(jsonInvoices);
+                // UTF-8 keeps accented text in error messages. The stream is not closed if Write
+                // throws.
+                byte[] encodedText = new UTF8Encoding().GetBytes(jsonInvoices);
                 fs.Write(encodedText, 0, encodedText.Length);
                 fs.Close();
 
