@@ -251,15 +251,13 @@ namespace BrireDex.Proxy
 
                     ApiClient client = new ApiClient(apiConfiguration);
 
-                    CreateSmartInvoiceResponse response = client.GenerateSmartInvoice(invoiceDto, pdfInformation, xmlMetadataFilename, destinations);
-
-                    return response;
+                    return client.GenerateSmartInvoice(invoiceDto, pdfInformation, xmlMetadataFilename, destinations);
                 });
 
-                // The variable holds the invoice UUID, not an organisation id. It is printed
-                // before the errors, so the caller receives an id even when delivery errors exist.
-                var organisationId = response.Invoice.UUID;
-                Console.WriteLine("-eDocsInvoiceID=\"" + organisationId + "\"");
+                // The invoice UUID is printed before the errors, so the caller receives an id even
+                // when delivery errors exist.
+                var invoiceId = response.Invoice.UUID;
+                Console.WriteLine("-eDocsInvoiceID=\"" + invoiceId + "\"");
 
                 // Error 
                 if (response.FeedItem.ErrorsList.Count > 0)
@@ -273,7 +271,7 @@ namespace BrireDex.Proxy
 
                 // Exit code 1 means an invoice UUID came back, even if errors were printed above.
                 // Any other value is treated as failure.
-                if (organisationId.ToString().Length > 0)
+                if (invoiceId.ToString().Length > 0)
                 {
                     return 1;
                 }
@@ -373,9 +371,7 @@ namespace BrireDex.Proxy
 
                     ApiClient client = new ApiClient(apiConfiguration);
 
-                    var feed = client.GetCompanyFeed();
-
-                    return feed;
+                    return client.GetCompanyFeed();
                 });
 
                 stInvoiceStatus invoiceStatus;

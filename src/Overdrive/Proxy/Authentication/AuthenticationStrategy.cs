@@ -30,8 +30,7 @@ namespace Overdrive.Proxy.Authentication
                 // from the returned task.
                 var accessToken = helper.AcquireTokenAsyncForUser().Result;
 
-                var response = new AuthenticationResponse(accessToken);
-                return response;
+                return new AuthenticationResponse(accessToken);
             });
 
         }

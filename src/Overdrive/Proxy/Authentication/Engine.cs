@@ -15,7 +15,7 @@ namespace Overdrive.Proxy.Authentication
         {
             if (args.Count() != 1)
             {
-                return 1;
+                return (int)ReturnCodes.WrongArgNumber;
             }
 
             args[0] = args[0].ToLower();

@@ -52,13 +52,12 @@ namespace Overdrive.Proxy.Authentication
         /// </summary>
         public bool IsFirstTime()
         {
-            var x =
+            var tokenCache =
                 Convert.FromBase64String(SecureStringHelper.convertToUnSecureString(authenticationHelper.GetTokenCache()));
-            var y = new byte[] { 3, 0, 0, 0, 0, 0, 0, 0 };
+            var emptyTokenCache = new byte[] { 3, 0, 0, 0, 0, 0, 0, 0 };
             // True only when the decoded cache bytes exactly match this fixed eight-byte value; an
             // invalid base64 string throws.
-            var resultado = x.SequenceEqual(y);
-            return resultado;
+            return tokenCache.SequenceEqual(emptyTokenCache);
         }
     }
 }
