@@ -55,13 +55,13 @@ namespace Evvitor.CaltaRex.Client.Framework.Proxy
         [System.Runtime.InteropServices.DllImport("User32.dll")]
         private static extern bool UpdateWindow(IntPtr hWnd);
 
-        private const int WS_SHOWNORMAL = 1; 
+        private const int SW_SHOWNORMAL = 1; 
         private static readonly Response NullValueResponse = new Response(false, "服务器没有返回值");
         private static readonly Response ProcessFailedResponse = new Response(false, "处理请求失败");
 
         private static MessageListener messagelistener = new MessageListener();
         private static Credential currentCredential = Credential.Empty;
-        private static Mutex m;
+        private static Mutex mutex;
 
         public static readonly MessageListener MessageListener = messagelistener;        
         public static Credential CurrentCredential
@@ -122,7 +122,7 @@ namespace Evvitor.CaltaRex.Client.Framework.Proxy
                     switch (((ParamRequest<string>)one).Data)
                     {
                         case "show":
-                            ShowWindowAsync(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle, WS_SHOWNORMAL);  //显示
+                            ShowWindowAsync(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle, SW_SHOWNORMAL);  //显示
                             UpdateWindow(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle);
                             SetForegroundWindow(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle);
                             break;
@@ -172,7 +172,7 @@ namespace Evvitor.CaltaRex.Client.Framework.Proxy
             bussinessFacade = Activator.GetObject(typeof(IRequestResponder), url) as IRequestResponder;
 
             bool firstApp = true;
-            m = new Mutex(true, appname.ToString(), out firstApp);
+            mutex = new Mutex(true, appname.ToString(), out firstApp);
 
             if (!firstApp)
             {
@@ -357,16 +357,16 @@ namespace Evvitor.CaltaRex.Client.Framework.Proxy
         public static string GetPici(string sn )
         {
             string result = string.Empty;
-            ServicePiCi.PiciManagerClient picikServer = null;
+            ServicePiCi.PiciManagerClient piciClient = null;
             try
             {
-                picikServer = new ServicePiCi.PiciManagerClient();
-                result = picikServer.GetPici(sn);
-                picikServer.Close();
+                piciClient = new ServicePiCi.PiciManagerClient();
+                result = piciClient.GetPici(sn);
+                piciClient.Close();
             }
             catch (Exception)
             {
-                picikServer?.Abort();
+                piciClient?.Abort();
             }
 
             return result;
